@@ -1,0 +1,433 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace FWUpdate
+{
+    /// <summary>
+    /// Hidden form that runs the unattended update when it is first shown, then ends the
+    /// application with a numeric result code.
+    /// </summary>
+    public class frmSilent : Form
+    {
+        private string sSilentMessage;
+        private int iErrorCount;
+        private int iRemoveEmptyLines = 0;
+        private const int BATTERY_ALLOWED_PERCENTAGE = 25;
+        static bool systemShutdown = false;
+
+        private System.ComponentModel.IContainer components = null;
+        private System.Windows.Forms.TextBox txtStatus;
+
+        public frmSilent()
+        {
+            this.InitializeComponent();
+        }
+
+        private void frmSilent_FormClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // While systemShutdown is set, exactly one close is vetoed and the flag is cleared.
+            // The next close then goes through.
+            if (systemShutdown)
+            {
+                systemShutdown = false;
+                e.Cancel = true;
+            }
+        }
+
+        private void frmSilent_Shown(object sender, EventArgs e)
+        {
+            this.Opacity = 100;
+            int iReturnCode = 0;
+            // Result codes: 20 means the power check failed. 5 means the edition could not be
+            // determined. Otherwise the code is 0 or 1, parsed from the flasher output. If the
+            // interface driver is missing, the code stays 0.
+            if (IsMEInterfaceInstalled())
+            {
+                if (!GetPowerStatus())
+                {
+                    iReturnCode = 20;
+                }
+                else
+                {
+
+                    int iMEInfoWinExitCode = 0;
+                    MEFWSKUCheckTool mefw = new MEFWSKUCheckTool();
+                    iMEInfoWinExitCode = mefw.ExitCode;
+                    // Exit code 0 (the tool's error value) or 1 (unknown edition) means no
+                    // firmware is flashed.
+                    if ((iMEInfoWinExitCode == 0) || (iMEInfoWinExitCode == 1))
+                    {
+                        iReturnCode = 5;
+                    }
+                    else
+                    {
+                        //resets the AIS register
+                        string sPath = System.IO.Directory.GetCurrentDirectory() + "\\" + "SusBde.bat";
+                        string sExeCommand = "/C " + sPath;
+                        // The batch file's output is also appended to sSilentMessage, which is why
+                        // the message is cleared before flashing.
+                        ExecuteExe("cmd.exe", sExeCommand, ProcessWindowStyle.Hidden);
+
+                        sSilentMessage = "";
+                        // The flasher's exit code is discarded, so the result comes only from its
+                        // text output.
+                        selectMEVersion(iMEInfoWinExitCode);
+                        iReturnCode = GetReturnCode(sSilentMessage);
+                    }
+                }
+            }
+            Program.ExitApplication(iReturnCode);
+        }
+        /// <summary>
+        /// Returns true if Power and BatteryChargeStatus and BatteryRemaining are OK for proceeding
+        /// </summary>
+        /// <returns></returns>
+        private bool GetPowerStatus()
+        {
+            // Same rule as the wizard: AC online, battery present with a known status, and charge
+            // of at least 25%.
+            bool bPowerState = true;
+            PowerStatus powerStatus = SystemInformation.PowerStatus;
+            float fBatteryLife = powerStatus.BatteryLifePercent*100;
+
+            if(powerStatus.PowerLineStatus == PowerLineStatus.Online)
+            {
+                switch (powerStatus.BatteryChargeStatus)
+                {
+                    case System.Windows.Forms.BatteryChargeStatus.NoSystemBattery:
+                        bPowerState = false;                                             
+                        break;
+                    case System.Windows.Forms.BatteryChargeStatus.Unknown:
+                        bPowerState = false;
+                        break;
+                    default:
+                        if (fBatteryLife < BATTERY_ALLOWED_PERCENTAGE)                        
+                            bPowerState = false;                        
+                        else if (fBatteryLife >= BATTERY_ALLOWED_PERCENTAGE)
+                            bPowerState = true;                       
+                        break;
+                }
+            }
+            else            
+                bPowerState = false;            
+
+            return bPowerState;
+        }
+
+        /// <summary>
+        /// Detects whether the ME Interface driver is installed in the system
+        /// </summary>
+        /// <returns></returns>
+        private bool IsMEInterfaceInstalled()
+        {
+            bool bReturn = false;
+
+            if (ExecuteExe("FwDetect.exe", "/fw 1.1.1.1 /fwcode ME", ProcessWindowStyle.Hidden) == 8193)
+            {
+                bReturn = false;
+                //message interface not installed 
+            }
+            else
+                bReturn = true;
+
+           return bReturn;
+        }
+
+        /// <summary>
+        /// The last matching line wins. A success line sets 0, and any line containing "failed" in
+        /// any case sets 1. For example, a "failed" line followed by a success line gives 0. No
+        /// matching line, or empty output, gives 0.
+        /// </summary>
+        private int GetReturnCode(string sMessage)
+        {
+            // Splitting on both \r and \n with RemoveEmptyEntries drops the blank entries that
+            // CRLF pairs would create.
+            string[] lines = sMessage.Split("\r\n".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
+
+            string code = "0";
+            foreach (string lin in lines)
+            {
+                if (lin.Contains("Successfully installed the driver"))
+                {
+                     code = "0"; //Success
+                }
+                else  if (lin.ToLower().Contains("failed"))
+                {
+                    code="1"; 
+                }
+            }
+
+            return int.Parse(code);
+        }
+
+        /// <summary>
+        /// Reads output asynchronously and pumps window messages with DoEvents until the process
+        /// exits, so txtStatus can repaint. Output reaches OutputHandler only when bDisplayMessage
+        /// is true.
+        /// </summary>
+        private int ExecuteExeNew(string sName, string sParams, ProcessWindowStyle sWindowStyle, bool bDisplayMessage = false)
+        {
+            int iReturn = 0;
+            Process process = new Process();
+            ProcessStartInfo processInfo = new ProcessStartInfo();
+            processInfo.FileName = sName;
+            processInfo.Arguments = sParams;
+            processInfo.WindowStyle = sWindowStyle;
+            processInfo.CreateNoWindow = true;
+            processInfo.UseShellExecute = false;
+            processInfo.WorkingDirectory = System.IO.Directory.GetCurrentDirectory() + "\\";
+            processInfo.RedirectStandardOutput = true;
+            process.EnableRaisingEvents = true;
+
+            process.StartInfo = processInfo;
+            if (bDisplayMessage)
+            {
+                process.OutputDataReceived += new DataReceivedEventHandler(OutputHandler);
+            }
+
+            try
+            {
+                process.Start();
+                process.BeginOutputReadLine();
+
+                while (!process.HasExited)
+                {
+                    Application.DoEvents();
+                }
+                
+            }
+            catch (Exception e)
+            {
+                LogWriter ex = new LogWriter(e.Message);
+            }
+            process.WaitForExit();
+            iReturn = process.ExitCode;
+            // The process handle is closed only when no shutdown is pending.
+            if (!systemShutdown)
+            {
+                process.Close();
+            }
+
+            System.Console.WriteLine("@@@@@@@@@@@@@" + iReturn.ToString());
+
+            return iReturn;
+        }
+
+        /// <summary>
+        /// Output events arrive on a worker thread and are re-posted to the UI thread before
+        /// txtStatus is touched.
+        /// </summary>
+        private void OutputHandler(Object sender, DataReceivedEventArgs e)
+        {
+            if (this.txtStatus.InvokeRequired)
+                this.txtStatus.BeginInvoke(new DataReceivedEventHandler(OutputHandler), new object[] { sender, e });
+            else
+            {
+                if (!(string.IsNullOrEmpty(e.Data)))
+                {
+                    // Repeated progress lines overwrite the earlier line instead of adding a new
+                    // one, so the box keeps one live progress line.
+                    if (e.Data.Contains("Sending the update image to FW for verification:"))
+                    {
+                        if (txtStatus.Text.Contains("Sending the update image to FW for verification:"))
+                        {
+                            string[] lines = txtStatus.Lines;
+                            for (int i = 0; i < lines.Length; i++)
+                            {
+                                System.Console.WriteLine("#####: " + i.ToString() + lines[i]);
+                                if (lines[i].Contains("Sending the update image to FW for verification:"))
+                                {
+                                    lines[i] = e.Data;
+                                    System.Console.WriteLine(Environment.NewLine + i.ToString() + "=====" + e.Data);
+                                }
+                            }
+                            txtStatus.Lines = lines;
+                        }
+                        else
+                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
+                    }
+                    else if (e.Data.Contains("FW Update:"))
+                    {
+                        // The overwritten line gets " Do not Interrupt" appended. Incoming lines
+                        // containing that text are dropped further down.
+                        if (txtStatus.Text.Contains("FW Update:"))
+                        {
+                            string[] lines = txtStatus.Lines;
+                            for (int i = 0; i < lines.Length; i++)
+                            {
+                                if (lines[i].Contains("FW Update:"))
+                                    lines[i] = e.Data + " Do not Interrupt";
+                            }
+
+                            txtStatus.Lines = lines;
+                        }
+                        else
+                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
+                    }
+                    else if (!(e.Data.Contains("Do not Interrupt")))
+                    {
+                        // The first two output events add no line break, and empty lines are
+                        // dropped until the count reaches 2. For example, first lines "A" and "B"
+                        // show as "AB".
+                        if (iRemoveEmptyLines >= 2)
+                        {
+                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
+                            iRemoveEmptyLines++;
+                        }
+                        else
+                        {
+                            txtStatus.AppendText(e.Data.ToString());
+                            iRemoveEmptyLines++;
+                        }
+                    }
+                }
+                else
+                {
+                    if (iRemoveEmptyLines >= 2)
+                    {
+                        txtStatus.AppendText(Environment.NewLine + "");
+                        iRemoveEmptyLines++;
+                    }
+                    else
+                        iRemoveEmptyLines++;
+                }
+            }
+        }
+
+        private int ExecuteExe(string sName, string sParams, ProcessWindowStyle sWindowStyle, bool bDisplayMessage = false)
+        {
+            int iReturn = 0;
+            Process process = new Process();
+            ProcessStartInfo processInfo = new ProcessStartInfo();
+            processInfo.FileName = sName;
+            processInfo.Arguments = sParams;
+            processInfo.WindowStyle = sWindowStyle;
+            processInfo.CreateNoWindow = true;
+            processInfo.UseShellExecute = false;
+            processInfo.WorkingDirectory = System.IO.Directory.GetCurrentDirectory() + "\\";
+            processInfo.RedirectStandardOutput = true;
+            processInfo.Verb = "runas";
+            process.EnableRaisingEvents = true;
+
+            process.StartInfo = processInfo;
+            try
+            {
+                process.Start();
+                while (!process.StandardOutput.EndOfStream)
+                {
+                    string line = process.StandardOutput.ReadLine();
+                    sSilentMessage = sSilentMessage + Environment.NewLine + line;
+                }
+            }
+            catch (Exception e)
+            {
+                LogWriter l = new LogWriter(e.Message);
+            }
+            process.WaitForExit();
+            iReturn = process.ExitCode;
+            process.Close();
+            return iReturn;
+        }
+
+        private int ExecuteExeSimple(string sName, string sParams, ProcessWindowStyle sWindowStyle)
+        {
+            int iReturn = 0;
+            Process process = new Process();
+            ProcessStartInfo processInfo = new ProcessStartInfo();
+            processInfo.FileName = sName;
+            processInfo.Arguments = sParams;
+            processInfo.WindowStyle = sWindowStyle;
+            processInfo.CreateNoWindow = true;
+            processInfo.UseShellExecute = false;
+            processInfo.WorkingDirectory = System.IO.Directory.GetCurrentDirectory() + "\\";
+            processInfo.RedirectStandardOutput = true;
+            process.EnableRaisingEvents = true;
+
+            process.StartInfo = processInfo;
+            try
+            {
+                process.Start();
+                while (!process.StandardOutput.EndOfStream)
+                {
+                    string line = process.StandardOutput.ReadLine();
+                    sSilentMessage = sSilentMessage + Environment.NewLine + line;
+                }
+            }
+            catch (Exception e)
+            {
+                LogWriter ex = new LogWriter(e.Message);
+            }
+            process.WaitForExit();
+            iReturn = process.ExitCode;
+            process.Close();
+            return iReturn;
+        }
+
+        /// <summary>
+        /// ConfigFile picks its entries using the edition code (2 or 3). The image path uses the
+        /// current directory, while Config.ini comes from the startup path. Example: Bin "fw.bin"
+        /// and OEMID "12" give -F "&lt;cwd&gt;\fw.bin" -OEMID 12 followed by the extra parameters.
+        /// </summary>
+        private int selectMEVersion(int iMEInfoWinReturn)
+        {
+            string sParams;
+            int iExitCode = 0;
+
+            ConfigFile seltBIN = new ConfigFile(Application.StartupPath + "\\" + "Config.ini", iMEInfoWinReturn);
+
+            sParams = "-F \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + seltBIN.Bin + "\"" + " " + "-OEMID " + seltBIN.OEMID + " " + seltBIN.AdditionalParams;
+
+            iExitCode = ExecuteExe(seltBIN.FWUpdateExe, sParams, ProcessWindowStyle.Hidden, true);
+
+            return iExitCode;
+        }
+
+        private void frmSilent_Load(object sender, EventArgs e)
+        {
+            // The form is also created minimized with opacity 0. The real work starts in Shown.
+            this.Hide();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        private void InitializeComponent()
+        {
+            this.txtStatus = new System.Windows.Forms.TextBox();
+            this.SuspendLayout();
+            this.txtStatus.Location = new System.Drawing.Point(12, 58);
+            this.txtStatus.Multiline = true;
+            this.txtStatus.Name = "txtStatus";
+            this.txtStatus.Size = new System.Drawing.Size(428, 144);
+            this.txtStatus.TabIndex = 0;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(452, 214);
+            this.Controls.Add(this.txtStatus);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+            this.Name = "frmSilent";
+            this.ShowInTaskbar = false;
+            this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
+            this.Text = "Intel ME Firmware update is ongoing";
+            this.Opacity = 0;
+            this.WindowState = FormWindowState.Minimized;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.ShowIcon = false;
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmSilent_FormClosing);
+            this.Load += new System.EventHandler(this.frmSilent_Load);
+            this.Shown += new EventHandler(this.frmSilent_Shown);
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+        #endregion
+    }
+}
