@@ -205,7 +205,6 @@ namespace FWUpdate
             this.label1.TabIndex = 8;
             this.label1.Text = resources.GetString("label1.Text");
             this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(449, 316);
             this.btnCancel.Margin = new System.Windows.Forms.Padding(3, 2, 3, 2);
             this.btnCancel.Name = "btnCancel";
@@ -227,6 +226,9 @@ namespace FWUpdate
             this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.btnCancel;
+            // Back closes the page itself. A DialogResult on it (CancelButton sets Cancel) makes Mono raise
+            // FormClosing as UserClosing before the click is handled, which ends the wizard with 20.
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.None;
             this.ClientSize = new System.Drawing.Size(647, 356);
             this.Controls.Add(this.lblLine);
             this.Controls.Add(this.label1);

@@ -12,7 +12,6 @@ namespace FWUpdate
     {
         private string sSilentMessage;
         private int iErrorCount;
-        private int iRemoveEmptyLines = 0;
         private const int BATTERY_ALLOWED_PERCENTAGE = 25;
         static bool systemShutdown = false;
 
@@ -139,7 +138,7 @@ namespace FWUpdate
         /// any case sets 1. For example, a "failed" line followed by a success line gives 0. No
         /// matching line, or empty output, gives 0.
         /// </summary>
-        private int GetReturnCode(string sMessage)
+        internal static int GetReturnCode(string sMessage)
         {
             // Splitting on both \r and \n with RemoveEmptyEntries drops the blank entries that
             // CRLF pairs would create.
@@ -159,140 +158,6 @@ namespace FWUpdate
             }
 
             return int.Parse(code);
-        }
-
-        /// <summary>
-        /// Reads output asynchronously and pumps window messages with DoEvents until the process
-        /// exits, so txtStatus can repaint. Output reaches OutputHandler only when bDisplayMessage
-        /// is true.
-        /// </summary>
-        private int ExecuteExeNew(string sName, string sParams, ProcessWindowStyle sWindowStyle, bool bDisplayMessage = false)
-        {
-            int iReturn = 0;
-            Process process = new Process();
-            ProcessStartInfo processInfo = new ProcessStartInfo();
-            processInfo.FileName = sName;
-            processInfo.Arguments = sParams;
-            processInfo.WindowStyle = sWindowStyle;
-            processInfo.CreateNoWindow = true;
-            processInfo.UseShellExecute = false;
-            processInfo.WorkingDirectory = System.IO.Directory.GetCurrentDirectory() + "\\";
-            processInfo.RedirectStandardOutput = true;
-            process.EnableRaisingEvents = true;
-
-            process.StartInfo = processInfo;
-            if (bDisplayMessage)
-            {
-                process.OutputDataReceived += new DataReceivedEventHandler(OutputHandler);
-            }
-
-            try
-            {
-                process.Start();
-                process.BeginOutputReadLine();
-
-                while (!process.HasExited)
-                {
-                    Application.DoEvents();
-                }
-                
-            }
-            catch (Exception e)
-            {
-                LogWriter ex = new LogWriter(e.Message);
-            }
-            process.WaitForExit();
-            iReturn = process.ExitCode;
-            // The process handle is closed only when no shutdown is pending.
-            if (!systemShutdown)
-            {
-                process.Close();
-            }
-
-            System.Console.WriteLine("@@@@@@@@@@@@@" + iReturn.ToString());
-
-            return iReturn;
-        }
-
-        /// <summary>
-        /// Output events arrive on a worker thread and are re-posted to the UI thread before
-        /// txtStatus is touched.
-        /// </summary>
-        private void OutputHandler(Object sender, DataReceivedEventArgs e)
-        {
-            if (this.txtStatus.InvokeRequired)
-                this.txtStatus.BeginInvoke(new DataReceivedEventHandler(OutputHandler), new object[] { sender, e });
-            else
-            {
-                if (!(string.IsNullOrEmpty(e.Data)))
-                {
-                    // Repeated progress lines overwrite the earlier line instead of adding a new
-                    // one, so the box keeps one live progress line.
-                    if (e.Data.Contains("Sending the update image to FW for verification:"))
-                    {
-                        if (txtStatus.Text.Contains("Sending the update image to FW for verification:"))
-                        {
-                            string[] lines = txtStatus.Lines;
-                            for (int i = 0; i < lines.Length; i++)
-                            {
-                                System.Console.WriteLine("#####: " + i.ToString() + lines[i]);
-                                if (lines[i].Contains("Sending the update image to FW for verification:"))
-                                {
-                                    lines[i] = e.Data;
-                                    System.Console.WriteLine(Environment.NewLine + i.ToString() + "=====" + e.Data);
-                                }
-                            }
-                            txtStatus.Lines = lines;
-                        }
-                        else
-                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
-                    }
-                    else if (e.Data.Contains("FW Update:"))
-                    {
-                        // The overwritten line gets " Do not Interrupt" appended. Incoming lines
-                        // containing that text are dropped further down.
-                        if (txtStatus.Text.Contains("FW Update:"))
-                        {
-                            string[] lines = txtStatus.Lines;
-                            for (int i = 0; i < lines.Length; i++)
-                            {
-                                if (lines[i].Contains("FW Update:"))
-                                    lines[i] = e.Data + " Do not Interrupt";
-                            }
-
-                            txtStatus.Lines = lines;
-                        }
-                        else
-                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
-                    }
-                    else if (!(e.Data.Contains("Do not Interrupt")))
-                    {
-                        // The first two output events add no line break, and empty lines are
-                        // dropped until the count reaches 2. For example, first lines "A" and "B"
-                        // show as "AB".
-                        if (iRemoveEmptyLines >= 2)
-                        {
-                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
-                            iRemoveEmptyLines++;
-                        }
-                        else
-                        {
-                            txtStatus.AppendText(e.Data.ToString());
-                            iRemoveEmptyLines++;
-                        }
-                    }
-                }
-                else
-                {
-                    if (iRemoveEmptyLines >= 2)
-                    {
-                        txtStatus.AppendText(Environment.NewLine + "");
-                        iRemoveEmptyLines++;
-                    }
-                    else
-                        iRemoveEmptyLines++;
-                }
-            }
         }
 
         private int ExecuteExe(string sName, string sParams, ProcessWindowStyle sWindowStyle, bool bDisplayMessage = false)
