@@ -129,6 +129,7 @@ namespace FWUpdate
             {
                 LogWriter ex = new LogWriter(e.Message);
                 MainLabel = gLabelMain + sError;
+                return iError;
             }
             process.WaitForExit();
             iReturn = process.ExitCode;

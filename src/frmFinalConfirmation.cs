@@ -44,7 +44,7 @@ namespace FWUpdate
             else
             {
                 //resets the AIS register
-                ExecuteExeNew("cmd.exe", "/C " + System.IO.Directory.GetCurrentDirectory() + "\\" + "SusBde.bat", ProcessWindowStyle.Hidden);
+                ExecuteExeNew("cmd.exe", "/C \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + "SusBde.bat\"", ProcessWindowStyle.Hidden);
 
                 ConfigFile seltBIN = new ConfigFile(Application.StartupPath + "\\" + "Config.ini", iMEInfoWinExitCode);
                 string sParams = "-F \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + seltBIN.Bin + "\"" + " " + "-OEMID " + seltBIN.OEMID + " " + seltBIN.AdditionalParams;
@@ -109,6 +109,10 @@ namespace FWUpdate
             catch (Exception e)
             {
                 LogWriter ex = new LogWriter(e.Message);
+                // The result is read from txtStatus, so a shown tool that could not start is told there.
+                if (bDisplayMessage)
+                    txtStatus.AppendText(Environment.NewLine + sName + " failed to start: " + e.Message);
+                return iReturn;
             }
             process.WaitForExit();
             iReturn = process.ExitCode;

@@ -39,6 +39,11 @@ namespace FWUpdate
                 if (MessageBox.Show("Intel(R) Management Engine Interface is not installed in the system.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error) == DialogResult.OK)
                     returnToMainForm();
             }
+            else if (!this.Visible)
+            {
+                // FwDetect.exe could not be started: ExecuteExe has told the user and returned to the
+                // main form, so the checks end here.
+            }
             else if (GetPowerStatus(out sErrorMessage))
             {
                 // This form stays hidden while the confirmation dialog is open, and it closes only
@@ -146,6 +151,7 @@ namespace FWUpdate
                 LogWriter ex = new LogWriter(e.Message);
                 MessageBox.Show("An error occured. Please check the log files.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 returnToMainForm();
+                return iReturn;
             }
             process.WaitForExit();
             iReturn = process.ExitCode;

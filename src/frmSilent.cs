@@ -63,7 +63,7 @@ namespace FWUpdate
                     {
                         //resets the AIS register
                         string sPath = System.IO.Directory.GetCurrentDirectory() + "\\" + "SusBde.bat";
-                        string sExeCommand = "/C " + sPath;
+                        string sExeCommand = "/C \"" + sPath + "\"";
                         // The batch file's output is also appended to sSilentMessage, which is why
                         // the message is cleared before flashing.
                         ExecuteExe("cmd.exe", sExeCommand, ProcessWindowStyle.Hidden);
@@ -188,6 +188,9 @@ namespace FWUpdate
             catch (Exception e)
             {
                 LogWriter l = new LogWriter(e.Message);
+                // The result is read from the output, so a tool that could not start is told there.
+                sSilentMessage = sSilentMessage + Environment.NewLine + sName + " failed to start: " + e.Message;
+                return iReturn;
             }
             process.WaitForExit();
             iReturn = process.ExitCode;

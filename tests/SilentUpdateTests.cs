@@ -26,6 +26,7 @@ namespace FWUpdate.Tests
             Assert.Contains("run\\ME_Corporate.bin", sOutput);
             Assert.Contains("OEMID: 00000000-0000-0000-0000-000000000003", sOutput);
             Assert.Contains("FW Update completed successfully", sOutput);
+            Assert.Contains("Resetting the AIS register", sOutput);
         }
 
         [Theory]
@@ -35,10 +36,13 @@ namespace FWUpdate.Tests
         [InlineData(20, "/silent", "echo 24 > power_supply/BAT0/capacity")]
         [InlineData(5, "/silent", "true", "FWUPDATE_FWSTS3=0x00000050")]
         [InlineData(1, "/silent", ": > ME_Corporate.bin")]
+        [InlineData(1, "/silent", "chmod -x FWFlash64.exe")]
+        [InlineData(5, "/silent", "chmod -x MEFWInfo64.exe")]
         public void SilentUpdateErrorCodes(int iCode, string sArgument, string sChange, params string[] sSettings)
         {
             string sOutput;
             Assert.Equal(iCode, Start(sArgument, out sOutput, sChange, sSettings));
+            Assert.DoesNotContain("Unhandled Exception", sOutput);
         }
 
         [Fact]

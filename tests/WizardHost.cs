@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -29,12 +30,18 @@ namespace FWUpdate.Tests
                 return 0;
             }
 
-            // "update": the final page's Update button, with the result's message box closed for the user
+            // "update": the final page's Update button; "next": the power page's Next button. args[1] is
+            // the register value, args[2] a tool to take from the folder. The windows that the click
+            // opens are closed for the user.
             string sStatus = "";
+            string sClosed = "";
+            bool bUpdate = args[0] == "update";
             Environment.SetEnvironmentVariable("FWUPDATE_FWSTS3", args[1]);
-            frmFinalConfirmation page = new frmFinalConfirmation();
-            TextBox txtStatus = (TextBox)Field(page, "txtStatus");
-            page.FormClosing += (sender, e) => sStatus = txtStatus.Text;
+            if (args.Length > 2)
+                File.Delete(args[2]);
+            Form page = bUpdate ? (Form)new frmFinalConfirmation() : new frmPowerWarn();
+            if (bUpdate)
+                page.FormClosing += (sender, e) => sStatus = ((TextBox)Field(page, "txtStatus")).Text;
             page.Show();
 
             Timer timer = new Timer { Interval = 200 };
@@ -42,12 +49,16 @@ namespace FWUpdate.Tests
             {
                 foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
                     if (form != page)
+                    {
+                        sClosed += " " + form.GetType().Name;
                         form.Close();
+                    }
             };
             timer.Start();
-            ((Button)Field(page, "btnUpdate")).PerformClick();
+            ((Button)Field(page, bUpdate ? "btnUpdate" : "btnNext")).PerformClick();
 
             Console.WriteLine("txtStatus:" + Environment.NewLine + sStatus);
+            Console.WriteLine("Closed:" + sClosed);
             Console.WriteLine("ExitApplication: " + typeof(frmMain).Assembly.GetType("FWUpdate.Program").GetField("iReturnCode", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
             return 0;
         }

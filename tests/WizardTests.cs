@@ -18,6 +18,18 @@ namespace FWUpdate.Tests
             Assert.Contains("FW Update: [ 100% ] Do not Interrupt", sStatus);
             Assert.Contains("FW Update completed successfully", sStatus);
             Assert.Contains("ExitApplication: 0", sOutput);
+            Assert.Contains("Resetting the AIS register", sOutput);
+        }
+
+        [Theory]
+        [InlineData("update", "FWFlash64.exe", "MessageBoxForm", 1)]
+        [InlineData("next", "FwDetect.exe", "MessageBoxForm frmMain", 20)]
+        public void ToolThatCannotStartIsAnErrorThatEndsThePage(string sPage, string sTool, string sClosed, int iCode)
+        {
+            string sOutput;
+            Assert.True(TestRun.Host(out sOutput, sPage, "0x00000030", sTool) == 0, sOutput);
+            Assert.Contains("Closed: " + sClosed + Environment.NewLine, sOutput);
+            Assert.Contains("ExitApplication: " + iCode, sOutput);
         }
 
         [Theory]
