@@ -23,7 +23,7 @@ namespace FWUpdate
             {
                 if (key == null)
                 {
-                    LogWriter ex = new LogWriter("The registry key HKEY_LOCAL_MACHINE\\" + sBIOSKey + " was not found.");
+                    new LogWriter("The registry key HKEY_LOCAL_MACHINE\\" + sBIOSKey + " was not found.");
                 }
                 else
                 {
@@ -42,17 +42,17 @@ namespace FWUpdate
 
             if (!Version.TryParse(key.GetValue(sMajor) + "." + key.GetValue(sMinor), out version))
             {
-                LogWriter ex = new LogWriter("The " + sName + " version cannot be read from " + sMajor + " and " + sMinor + ".");
+                new LogWriter("The " + sName + " version cannot be read from " + sMajor + " and " + sMinor + ".");
                 return false;
             }
             if (!Version.TryParse(sMinimum, out minimum))
             {
-                LogWriter ex = new LogWriter("The minimum " + sName + " version in Config.ini is not valid: " + sMinimum);
+                new LogWriter("The minimum " + sName + " version in Config.ini is not valid: " + sMinimum);
                 return false;
             }
             if (version < minimum)
             {
-                LogWriter ex = new LogWriter("The " + sName + " version " + version + " is lower than the required " + minimum + ".");
+                new LogWriter("The " + sName + " version " + version + " is lower than the required " + minimum + ".");
                 return false;
             }
 

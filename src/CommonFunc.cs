@@ -17,7 +17,7 @@ namespace FWUpdate
 
             if (!File.Exists(sConfigPath))
             {
-                LogWriter ex = new LogWriter("The system cannot find the file " + sConfigPath + ".");
+                new LogWriter("The system cannot find the file " + sConfigPath + ".");
                 return false;
             }
 
@@ -29,7 +29,7 @@ namespace FWUpdate
             {
                 if (!File.Exists(Directory.GetCurrentDirectory() + "\\" + sFile))
                 {
-                    LogWriter ex = new LogWriter("The system cannot find the file " + sFile + ".");
+                    new LogWriter("The system cannot find the file " + sFile + ".");
                     return false;
                 }
             }

@@ -88,7 +88,7 @@ namespace FWUpdate
                 }
                 catch (Exception e)
                 {
-                    LogWriter ex = new LogWriter(e.Message);
+                    new LogWriter(e.Message);
                     MainLabel = gLabelMain + sError;
                     ExitCode = iError;
                 }
@@ -127,7 +127,7 @@ namespace FWUpdate
             }
             catch (Exception e)
             {
-                LogWriter ex = new LogWriter(e.Message);
+                new LogWriter(e.Message);
                 MainLabel = gLabelMain + sError;
                 return iError;
             }
@@ -159,7 +159,7 @@ namespace FWUpdate
             {
                 ExitCode = iError;
 
-                LogWriter ex = new LogWriter("The system cannot find the MEFWInfo64.exe/MEFWInfo64.exe executable file.");
+                new LogWriter("The system cannot find the MEFWInfo64.exe/MEFWInfo64.exe executable file.");
             }
 
             return bReturn;

@@ -108,7 +108,7 @@ namespace FWUpdate
             }
             catch (Exception e)
             {
-                LogWriter ex = new LogWriter(e.Message);
+                new LogWriter(e.Message);
                 // The result is read from txtStatus, so a shown tool that could not start is told there.
                 if (bDisplayMessage)
                     txtStatus.AppendText(Environment.NewLine + sName + " failed to start: " + e.Message);

@@ -148,7 +148,7 @@ namespace FWUpdate
             }
             catch (Exception e)
             {
-                LogWriter ex = new LogWriter(e.Message);
+                new LogWriter(e.Message);
                 MessageBox.Show("An error occured. Please check the log files.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 returnToMainForm();
                 return iReturn;

@@ -187,7 +187,7 @@ namespace FWUpdate
             }
             catch (Exception e)
             {
-                LogWriter l = new LogWriter(e.Message);
+                new LogWriter(e.Message);
                 // The result is read from the output, so a tool that could not start is told there.
                 sSilentMessage = sSilentMessage + Environment.NewLine + sName + " failed to start: " + e.Message;
                 return iReturn;
@@ -224,7 +224,7 @@ namespace FWUpdate
             }
             catch (Exception e)
             {
-                LogWriter ex = new LogWriter(e.Message);
+                new LogWriter(e.Message);
             }
             process.WaitForExit();
             iReturn = process.ExitCode;
