@@ -146,7 +146,7 @@ namespace FWUpdate
 
             // The tool is looked up under the current directory, not the startup path that
             // Config.ini is read from.
-            if (File.Exists(Directory.GetCurrentDirectory() + "\\" + config.MEInfo.ToString()))
+            if (File.Exists(Directory.GetCurrentDirectory() + "\\" + config.MEInfo))
             {
                 bReturn = true;
             }

@@ -22,7 +22,7 @@ namespace FWUpdate
             if (args.Length > 1)
             {
 
-                if(!String.IsNullOrEmpty(args[1].ToString()))
+                if(!String.IsNullOrEmpty(args[1]))
                 {
                     if (args[1] == "/silent")
                     {

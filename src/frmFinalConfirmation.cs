@@ -158,7 +158,7 @@ namespace FWUpdate
                             txtStatus.Lines = lines;
                         }
                         else
-                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
+                            txtStatus.AppendText(Environment.NewLine + e.Data);
                     }
                     else if (e.Data.Contains("FW Update:"))
                     {
@@ -176,7 +176,7 @@ namespace FWUpdate
                             txtStatus.Lines = lines;
                         }
                         else
-                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
+                            txtStatus.AppendText(Environment.NewLine + e.Data);
                     }
                     else if (!(e.Data.Contains("Do not Interrupt")))
                     {
@@ -185,12 +185,12 @@ namespace FWUpdate
                         // show as "AB".
                         if (iRemoveEmptyLines >= 2)
                         {
-                            txtStatus.AppendText(Environment.NewLine + e.Data.ToString());
+                            txtStatus.AppendText(Environment.NewLine + e.Data);
                             iRemoveEmptyLines++;
                         }
                         else
                         {
-                            txtStatus.AppendText(e.Data.ToString());
+                            txtStatus.AppendText(e.Data);
                             iRemoveEmptyLines++;
                         }
                     }
@@ -199,7 +199,7 @@ namespace FWUpdate
                 {
                     if (iRemoveEmptyLines >= 2)
                     {
-                        txtStatus.AppendText(Environment.NewLine + "");
+                        txtStatus.AppendText(Environment.NewLine);
                         iRemoveEmptyLines++;
                     }
                     else
