@@ -49,7 +49,7 @@ namespace FWUpdate
                         else
                         {
                             iReturnCode = 4;
-                            ExitApplication(4);
+                            ExitApplication(iReturnCode);
 
                         }
 
