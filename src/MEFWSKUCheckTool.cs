@@ -34,7 +34,7 @@ namespace FWUpdate
             ExitCode = iUnknown;
 
             ConfigFile config = new ConfigFile(Application.StartupPath + "\\" + "Config.ini");
-            string sMEInfoWin = "";
+            string sRegisterValue = "";
             string sType = "";
 
             if (checkRequiredFiles())
@@ -44,15 +44,15 @@ namespace FWUpdate
                 try
                 {
 
-                    string[] sWindowsAfter = sSilentMessage.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                    string[] sOutputLines = sSilentMessage.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
-                    foreach (string str in sWindowsAfter)
+                    foreach (string str in sOutputLines)
                     {
                         // The search ignores case but Replace does not. If several lines match,
                         // the last one is used.
                         if (str.ToLower().Contains(sRegister.ToLower()))
                         {
-                            sMEInfoWin = str.Replace(sRegister, "").Trim();
+                            sRegisterValue = str.Replace(sRegister, "").Trim();
 
                         }
 
@@ -60,14 +60,14 @@ namespace FWUpdate
 
                     // For example, "AB-CD EF:12 34" becomes "ABCDEF1234", whose character at index
                     // 8 is "3", meaning Corporate.
-                    sMEInfoWin = Regex.Replace(sMEInfoWin, "[^0-9a-zA-Z]+", "");
+                    sRegisterValue = Regex.Replace(sRegisterValue, "[^0-9a-zA-Z]+", "");
 
-                    sMEInfoWin = sMEInfoWin.Trim();
+                    sRegisterValue = sRegisterValue.Trim();
 
                     // A value shorter than 9 characters, including no matching line, throws and
                     // lands in the catch path. If the tool produced no output, sSilentMessage is
                     // still null and Split throws too.
-                    switch (sMEInfoWin.Substring(8, 1))
+                    switch (sRegisterValue.Substring(8, 1))
                     {
                         case "2":
                             sType = sConsumer;
