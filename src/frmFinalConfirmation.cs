@@ -46,9 +46,9 @@ namespace FWUpdate
                 //resets the AIS register
                 ExecuteExeNew("cmd.exe", "/C \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + "SusBde.bat\"", ProcessWindowStyle.Hidden);
 
-                ConfigFile seltBIN = new ConfigFile(Application.StartupPath + "\\" + "Config.ini", iMEInfoWinExitCode);
-                string sParams = "-F \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + seltBIN.Bin + "\"" + " " + "-OEMID " + seltBIN.OEMID + " " + seltBIN.AdditionalParams;
-                ExecuteExeNew(seltBIN.FWUpdateExe, sParams, ProcessWindowStyle.Hidden, true);
+                ConfigFile editionConfig = new ConfigFile(Application.StartupPath + "\\" + "Config.ini", iMEInfoWinExitCode);
+                string sParams = "-F \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + editionConfig.Bin + "\"" + " " + "-OEMID " + editionConfig.OEMID + " " + editionConfig.AdditionalParams;
+                ExecuteExeNew(editionConfig.FWUpdateExe, sParams, ProcessWindowStyle.Hidden, true);
                 // Output lines posted by OutputHandler are shown before the result is read from them.
                 Application.DoEvents();
                 iReturnCode = frmSilent.GetReturnCode(txtStatus.Text);
@@ -65,8 +65,8 @@ namespace FWUpdate
         {
             // Back to a fresh main page, as frmPowerWarn.returnToMainForm does.
             this.Hide();
-            frmMain frmform = new frmMain();
-            frmform.ShowDialog();
+            frmMain frmmain = new frmMain();
+            frmmain.ShowDialog();
             this.Close();
         }
 

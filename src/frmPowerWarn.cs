@@ -167,8 +167,8 @@ namespace FWUpdate
         private void returnToMainForm()
         {
             this.Hide();
-            frmMain frmform = new frmMain();
-            frmform.ShowDialog();
+            frmMain frmmain = new frmMain();
+            frmmain.ShowDialog();
             this.Close();
         }
 

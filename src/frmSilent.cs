@@ -242,11 +242,11 @@ namespace FWUpdate
             string sParams;
             int iExitCode = 0;
 
-            ConfigFile seltBIN = new ConfigFile(Application.StartupPath + "\\" + "Config.ini", iMEInfoWinReturn);
+            ConfigFile editionConfig = new ConfigFile(Application.StartupPath + "\\" + "Config.ini", iMEInfoWinReturn);
 
-            sParams = "-F \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + seltBIN.Bin + "\"" + " " + "-OEMID " + seltBIN.OEMID + " " + seltBIN.AdditionalParams;
+            sParams = "-F \"" + System.IO.Directory.GetCurrentDirectory() + "\\" + editionConfig.Bin + "\"" + " " + "-OEMID " + editionConfig.OEMID + " " + editionConfig.AdditionalParams;
 
-            iExitCode = ExecuteExe(seltBIN.FWUpdateExe, sParams, ProcessWindowStyle.Hidden, true);
+            iExitCode = ExecuteExe(editionConfig.FWUpdateExe, sParams, ProcessWindowStyle.Hidden, true);
 
             return iExitCode;
         }
