@@ -18,10 +18,10 @@ namespace FWUpdate
         {
             string format = "yyyy/MM/dd HH:mm:ss:FFF";
             m_exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string s = "[ " + DateTime.Now.ToString(format) + " ]";
+            string sTimestamp = "[ " + DateTime.Now.ToString(format) + " ]";
             // WriteAllText overwrites the file, so it only ever holds the latest timestamp and
             // message.
-            File.WriteAllText(m_exePath + "\\FWUpdate_errorlog.txt", s + Environment.NewLine + logMessage);
+            File.WriteAllText(m_exePath + "\\FWUpdate_errorlog.txt", sTimestamp + Environment.NewLine + logMessage);
         }
     }
 }
